@@ -68,6 +68,7 @@ namespace StreetJournal {
 		private string _username;
 		private System.Windows.Forms.CheckBox bannerCheck;
 		private string _password;
+		private string serverUrl = Environment.GetEnvironmentVariable( "STREETJOURNAL_URL" ) ?? "https://www.livejournal.com/interface/xmlrpc";
 
 		public Form1() {
 			InitializeComponent();
@@ -690,7 +691,7 @@ namespace StreetJournal {
 			// Blog thyself!
 			XmlRpcResponse xmlrpcresponse = null;
 			try {
-				xmlrpcresponse = xmlrpc.Send( "https://www.livejournal.com/interface/xmlrpc" );
+				xmlrpcresponse = xmlrpc.Send( serverUrl );
 			} catch(Exception ex) {
 				MessageBox.Show(ex.Message, "Error");
 			}
@@ -785,7 +786,7 @@ namespace StreetJournal {
 
 			XmlRpcResponse xmlrpcresponse = null;
 			try {
-				xmlrpcresponse = xmlrpc.Send( "https://www.livejournal.com/interface/xmlrpc" );
+				xmlrpcresponse = xmlrpc.Send( serverUrl );
 			} catch(Exception ex) {
 				MessageBox.Show(ex.Message, "Error");
 				statusLabel.Text = "Not logged in";
