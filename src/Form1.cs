@@ -68,6 +68,7 @@ namespace StreetJournal {
 		private string _username;
 		private System.Windows.Forms.CheckBox bannerCheck;
 		private string _password;
+		private string configFile;
 		private string serverUrl = Environment.GetEnvironmentVariable( "STREETJOURNAL_URL" ) ?? "https://www.livejournal.com/interface/xmlrpc";
 
 		public Form1() {
@@ -80,8 +81,8 @@ namespace StreetJournal {
 			}
 			screenList.SelectedIndex = 0;
 
-			string path = Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase );
-			string configFile = path + @"\config.xml";
+			string path = Path.GetDirectoryName( new Uri( Assembly.GetExecutingAssembly().GetName().CodeBase ).LocalPath );
+			configFile = Path.Combine( path, "config.xml" );
 
 			config = new XmlDocument();
 
@@ -218,6 +219,7 @@ namespace StreetJournal {
 			this.refreshButton.Size = new System.Drawing.Size(64, 20);
 			this.refreshButton.Text = "Refresh";
 			this.refreshButton.Visible = false;
+			this.refreshButton.Click += new System.EventHandler(this.refreshButton_Click);
 			// 
 			// defaultCheckbox
 			// 
@@ -239,6 +241,7 @@ namespace StreetJournal {
 			this.removeButton.Size = new System.Drawing.Size(64, 20);
 			this.removeButton.Text = "Remove";
 			this.removeButton.Visible = false;
+			this.removeButton.Click += new System.EventHandler(this.removeButton_Click);
 			// 
 			// logoutButton
 			// 
@@ -246,12 +249,14 @@ namespace StreetJournal {
 			this.logoutButton.Size = new System.Drawing.Size(56, 20);
 			this.logoutButton.Text = "Logout";
 			this.logoutButton.Visible = false;
+			this.logoutButton.Click += new System.EventHandler(this.logoutButton_Click);
 			// 
 			// accountsBox
 			// 
 			this.accountsBox.Location = new System.Drawing.Point(8, 24);
 			this.accountsBox.Size = new System.Drawing.Size(216, 21);
 			this.accountsBox.Visible = false;
+			this.accountsBox.SelectedIndexChanged += new System.EventHandler(this.accountsBox_SelectedIndexChanged);
 			// 
 			// loginButton
 			// 
@@ -405,7 +410,7 @@ namespace StreetJournal {
 			// 
 			this.yearUpDown.Location = new System.Drawing.Point(128, 176);
 			this.yearUpDown.Maximum = new System.Decimal(new int[] {
-																	   2020,
+																	   2100,
 																	   0,
 																	   0,
 																	   0});
@@ -724,6 +729,37 @@ namespace StreetJournal {
 			}
 		}
 
+		private void accountsBox_SelectedIndexChanged(object sender, System.EventArgs e) {
+			if( accountsBox.SelectedItem != null ) {
+				_username = (string)accountsBox.SelectedItem;
+				_password = (string)loginHash[_username];
+			}
+		}
+
+		private void logoutButton_Click(object sender, System.EventArgs e) {
+			isLoggedIn = false;
+			_username = null;
+			_password = null;
+			accountDialogHide();
+			loginDialogShow();
+			statusLabel.Text = "Not logged in";
+		}
+
+		private void refreshButton_Click(object sender, System.EventArgs e) {
+			login( _username, _password );
+		}
+
+		private void removeButton_Click(object sender, System.EventArgs e) {
+			string account = (string)accountsBox.SelectedItem;
+			accountsBox.Items.Remove( account );
+			loginHash.Remove( account );
+			using( StreamWriter sw = new StreamWriter( configFile ) ) {
+				foreach( string username in accountsBox.Items ) {
+					sw.WriteLine( username + "\t" + loginHash[username] + "\t" + (username == _username ? "*" : "") );
+				}
+			}
+		}
+
 		private void menuExit_Click(object sender, System.EventArgs e) {
 			Close();
 		}
@@ -797,6 +833,10 @@ namespace StreetJournal {
 					rootParams = ((Hashtable)xmlrpcresponse.Value);
 					this.Text = bytes2String(rootParams["fullname"])+" - StreetJournal";
 					securityBox.SelectedIndex = 0;
+					securityBox.Items.Remove("Custom");
+					journalsBox.Items.Clear();
+					pictureList.Items.Clear();
+					pictureList.Items.Add("(default)");
 					if(((ArrayList)rootParams["friendgroups"]).Count != 0) {
 						securityBox.Items.Add("Custom");
 						ArrayList data = new ArrayList();
@@ -807,7 +847,7 @@ namespace StreetJournal {
 						fgBox.DisplayMember = "name";
 						fgBox.ValueMember = "id";
 					}
-					journalsBox.Items.Add(loginBox.Text);
+					journalsBox.Items.Add(username);
 					if(((ArrayList)rootParams["usejournals"]).Count != 0) {
 						foreach(string journal in (ArrayList)rootParams["usejournals"]) {
 							journalsBox.Items.Add(journal);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Nwc.XmlRpc;
@@ -97,6 +98,63 @@ namespace StreetJournal.Tests
                 Assert.Equal("Posted", Get<Label>(form, "statusLabel").Text);
                 Assert.Equal("", Get<TextBox>(form, "PostBox").Text);
                 Assert.Equal(banner, subject.Text);
+            }
+        }
+
+        [Fact]
+        public void PostSendsTheChosenDate()
+        {
+            using (Form1 form = LogIn("alice", "wonderland"))
+            {
+                Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "currentTab");
+                Get<CheckBox>(form, "currentCheck").CheckState = CheckState.Unchecked;
+                Get<NumericUpDown>(form, "yearUpDown").Value = 2001;
+                Get<DomainUpDown>(form, "monthUpDown").SelectedIndex = 2;
+                Get<NumericUpDown>(form, "dayUpDown").Value = 14;
+                Get<NumericUpDown>(form, "hourUpDown").Value = 9;
+                Get<NumericUpDown>(form, "minUpDown").Value = 30;
+                Click(form, Get<TabPage>(form, "postTab"), "PostButton");
+
+                Assert.Contains("\"year\": 2001, \"mon\": 3, \"day\": 14, \"hour\": 9, \"min\": 30", standIn.NextEntry());
+            }
+        }
+
+        [Fact]
+        public void SavedAccountsCanBeChosenRefreshedRemovedAndLeft()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
+            File.WriteAllText(config, "alice\twonderland\t*\ncarol\tchristmas\t\n");
+            try
+            {
+                using (Form1 form = new Form1())
+                {
+                    form.Show();
+                    ComboBox accounts = Get<ComboBox>(form, "accountsBox");
+                    Assert.Equal(new[] { "alice", "carol" }, Texts(accounts, accounts.Items));
+                    Assert.Equal("alice", accounts.SelectedItem);
+
+                    accounts.SelectedItem = "carol";
+                    Click(form, Get<TabPage>(form, "postTab"), "PostButton");
+                    Assert.Contains("\"journal\": \"carol\", \"poster\": \"carol\"", standIn.NextEntry());
+
+                    TabPage loginTab = Get<TabPage>(form, "loginTab");
+                    Click(form, loginTab, "refreshButton");
+                    Click(form, loginTab, "refreshButton");
+                    ComboBox journals = Get<ComboBox>(form, "journalsBox");
+                    Assert.Equal(new[] { "carol", "choir", "carollers" }, Texts(journals, journals.Items));
+
+                    Click(form, loginTab, "removeButton");
+                    Assert.Equal("alice\twonderland\t\n", File.ReadAllText(config).Replace("\r", ""));
+
+                    Click(form, loginTab, "logoutButton");
+                    Assert.True(Get<TextBox>(form, "loginBox").Visible);
+                    Assert.False(accounts.Visible);
+                    Assert.Equal("Not logged in", Get<Label>(form, "statusLabel").Text);
+                }
+            }
+            finally
+            {
+                File.Delete(config);
             }
         }
 
