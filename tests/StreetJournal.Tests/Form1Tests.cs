@@ -27,7 +27,6 @@ namespace StreetJournal.Tests
         private static void Click(Form1 form, TabPage tab, string button)
         {
             Get<TabControl>(form, "tabControl1").SelectedTab = tab;
-            Application.DoEvents();
             Get<Button>(form, button).PerformClick();
         }
 
