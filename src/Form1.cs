@@ -751,6 +751,9 @@ namespace StreetJournal {
 
 		private void removeButton_Click(object sender, System.EventArgs e) {
 			string account = (string)accountsBox.SelectedItem;
+			if( account == null ) {
+				return;
+			}
 			accountsBox.Items.Remove( account );
 			loginHash.Remove( account );
 			using( StreamWriter sw = new StreamWriter( configFile ) ) {
@@ -848,7 +851,7 @@ namespace StreetJournal {
 						fgBox.ValueMember = "id";
 					}
 					journalsBox.Items.Add(username);
-					if(((ArrayList)rootParams["usejournals"]).Count != 0) {
+					if(rootParams.ContainsKey("usejournals") && ((ArrayList)rootParams["usejournals"]).Count != 0) {
 						foreach(string journal in (ArrayList)rootParams["usejournals"]) {
 							journalsBox.Items.Add(journal);
 						}

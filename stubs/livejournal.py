@@ -32,7 +32,7 @@ def login(args):
 def postevent(args):
     account = check(args)
     journal = args.get("usejournal") or args["username"]
-    if journal != args["username"] and journal not in account["usejournals"]:
+    if journal != args["username"] and journal not in account.get("usejournals", []):
         raise Fault(300, "Don't have access to requested journal")
     entry = {"journal": journal, "poster": args["username"], "subject": text(args.get("subject", "")), "event": text(args["event"])}
     for key in ("year", "mon", "day", "hour", "min", "security", "allowmask"):

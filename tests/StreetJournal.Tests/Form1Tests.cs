@@ -65,6 +65,11 @@ namespace StreetJournal.Tests
                 Assert.Equal(1, Get<TabControl>(form, "tabControl1").SelectedIndex);
                 Assert.Equal("Logged in", Get<Label>(form, "statusLabel").Text);
             }
+            using (Form1 form = LogIn("dora", "explorer"))
+            {
+                ComboBox journals = Get<ComboBox>(form, "journalsBox");
+                Assert.Equal(new[] { "dora" }, Texts(journals, journals.Items));
+            }
         }
 
         [Fact]
@@ -142,6 +147,7 @@ namespace StreetJournal.Tests
                     ComboBox journals = Get<ComboBox>(form, "journalsBox");
                     Assert.Equal(new[] { "carol", "choir", "carollers" }, Texts(journals, journals.Items));
 
+                    Click(form, loginTab, "removeButton");
                     Click(form, loginTab, "removeButton");
                     Assert.Equal("alice\twonderland\t\n", File.ReadAllText(config).Replace("\r", ""));
 
