@@ -148,6 +148,7 @@ namespace StreetJournal.Tests
                     Assert.Equal(new[] { "carol", "choir", "carollers" }, Texts(journals, journals.Items));
 
                     Click(form, loginTab, "removeButton");
+                    // Again, with no account chosen now: nothing changes.
                     Click(form, loginTab, "removeButton");
                     Assert.Equal("alice\twonderland\t\n", File.ReadAllText(config).Replace("\r", ""));
 
