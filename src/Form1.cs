@@ -638,11 +638,11 @@ namespace StreetJournal {
 				rootParams.Add( "hour", dtm.Hour );
 				rootParams.Add( "min", dtm.Minute );
 			} else {
-				rootParams.Add( "year", (int)(System.Decimal)yearUpDown.Value );
+				rootParams.Add( "year", (int)yearUpDown.Value );
 				rootParams.Add( "mon", monthUpDown.SelectedIndex + 1 );
-				rootParams.Add( "day", (int)(System.Decimal)dayUpDown.Value );
-				rootParams.Add( "hour", (int)(System.Decimal)hourUpDown.Value );
-				rootParams.Add( "min", (int)(System.Decimal)minUpDown.Value );
+				rootParams.Add( "day", (int)dayUpDown.Value );
+				rootParams.Add( "hour", (int)hourUpDown.Value );
+				rootParams.Add( "min", (int)minUpDown.Value );
 			}
 
 			rootParams.Add( "usejournal", isLoggedIn ? journalsBox.Text : loginBox.Text);
@@ -683,11 +683,10 @@ namespace StreetJournal {
 			switch(securityBox.SelectedIndex) {
 				case 0: rootParams.Add("security", "public"); break;
 				case 1: rootParams.Add("security", "usemask");
-				        rootParams.Add("allowmask", (int)(1)); break;
+				        rootParams.Add("allowmask", 1); break;
 				case 2: rootParams.Add("security", "private"); break;
 				case 3: rootParams.Add("security", "usemask");
-				        int mask = (int)1 << (int)fgBox.SelectedValue;
-				        rootParams.Add("allowmask", (int)(mask)); break;
+				        rootParams.Add("allowmask", 1 << (int)fgBox.SelectedValue); break;
 				default: rootParams.Add("security", "public"); break;
 			}
 			xmlrpc.Params.Clear();
